@@ -65,8 +65,8 @@ namespace SyroTra.Tests
 
             float[] before = ReadSamples(input);
             float[] after = ReadSamples(output);
-            Assert.Equal(-1f, Db(Peak(after, 0, after.Length)), 1);
-            Assert.Equal(-7f, Db(Peak(ReadSamples(quieter), 0, after.Length)), 1);
+            Assert.Equal(-1f, Db(after.Max(Math.Abs)), 1);
+            Assert.Equal(-7f, Db(ReadSamples(quieter).Max(Math.Abs)), 1);
 
             // The second half of each part, once the envelope has settled: loud over quiet.
             float Spread(float[] s) => Peak(s, 3 * Rate, 4 * Rate) / Peak(s, Rate, 2 * Rate);
