@@ -48,11 +48,12 @@ namespace SyroTra
             makeUpGain = (float)Math.Pow(10.0, makeUpGainDb / 20.0);
 
             // convert ms to per-sample coefficients
-            float sampleRate = source.WaveFormat.SampleRate;
-            // Each coefficient is exp(-1 / time in samples). At 44100 Hz a 5 ms attack spans 220.5
-            // samples, giving about 0.9955, and a 100 ms release gives about 0.99977. A time of 0
-            // makes the exponent negative infinity and the coefficient 0, so the envelope follows
-            // the input instantly.
+            // The envelope steps once per interleaved sample, so the rate counts every channel.
+            float sampleRate = source.WaveFormat.SampleRate * source.WaveFormat.Channels;
+            // Each coefficient is exp(-1 / time in samples). At 44100 Hz mono a 5 ms attack spans
+            // 220.5 samples, giving about 0.9955, and a 100 ms release gives about 0.99977. A time
+            // of 0 makes the exponent negative infinity and the coefficient 0, so the envelope
+            // follows the input instantly.
             attackCoeff = (float)Math.Exp(-1.0 / (attackMs * 0.001f * sampleRate));
             releaseCoeff = (float)Math.Exp(-1.0 / (releaseMs * 0.001f * sampleRate));
         }

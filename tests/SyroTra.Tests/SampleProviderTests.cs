@@ -13,9 +13,10 @@ namespace SyroTra.Tests
         private static readonly WaveFormat Mono = WaveFormat.CreateIeeeFloatWaveFormat(44100, 1);
 
         // The settings AudioCompressor uses: -18 dB, 3:1, 5 ms, 100 ms, +3 dB.
-        private static float[] Compress(float level, int count)
+        private static float[] Compress(float level, int count, int channels = 1)
         {
-            var source = new BufferSampleProvider(Enumerable.Repeat(level, count).ToArray(), Mono);
+            var format = WaveFormat.CreateIeeeFloatWaveFormat(44100, channels);
+            var source = new BufferSampleProvider(Enumerable.Repeat(level, count).ToArray(), format);
             var compressor = new SimpleCompressor(source, -18f, 3f, 5f, 100f, 3f);
             var buffer = new float[count];
             Assert.Equal(count, compressor.Read(buffer, 0, count));
@@ -34,6 +35,15 @@ namespace SyroTra.Tests
             float[] output = Compress(0.5f, 44100);
             Assert.Equal(0.5f * 1.4125f, output[0], 3);
             Assert.Equal(0.28f, output[^1], 2);
+        }
+
+        [Fact]
+        public void SimpleCompressor_KeepsItsAttackTimeWithInterleavedChannels()
+        {
+            // 10 ms of a step: 441 mono samples or 441 stereo frames reach the same gain.
+            float[] mono = Compress(0.5f, 441);
+            float[] stereo = Compress(0.5f, 882, channels: 2);
+            Assert.Equal(mono[^1], stereo[^1], 3);
         }
 
         [Fact]
