@@ -75,7 +75,7 @@ namespace SyroTra
                     }
 
                     // Prepare output path in the same folder
-                    string? folder = Path.GetDirectoryName(inputFile!);
+                    string? folder = Path.GetDirectoryName(inputFile);
                     // GetDirectoryName yields null or empty for a root or a bare path, in which
                     // case the handler returns without building an output path.
                     if (string.IsNullOrEmpty(folder))
@@ -144,7 +144,7 @@ namespace SyroTra
                 {
                     // Any exception from decoding, processing or writing surfaces at the await and
                     // is reported by the catch below, after which finally re-enables the buttons.
-                    AudioCompressor.Compress(inputFile!, outputFile!, userGainDb);
+                    AudioCompressor.Compress(inputFile, outputFile, userGainDb);
                 });
 
                 // Execution resumes on the UI thread after the await, which is why the controls
@@ -155,7 +155,7 @@ namespace SyroTra
                     "Compression complete!\n\nSaved to:\n" + outputFile);
 
                 // Open the folder where it was saved
-                OpenOutputFolder(outputFile!);
+                OpenOutputFolder(outputFile);
             }
             catch (Exception ex)
             {
