@@ -14,7 +14,8 @@ namespace SyroTra
         {
             base.OnStartup(e);
 
-            // Do not auto-show MainWindow (StartupUri removed). Keep app alive while gate pick closes.
+            // Do not auto-show MainWindow (StartupUri removed). Keep the app alive while the welcome
+            // dialog closes.
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
             if (WelcomeGate.IsUnlocked())

@@ -96,7 +96,7 @@ namespace SyroTra
                     // envelope of 0.5 is 3.97 times over; raised to 2/3 that gives about 2.51, so
                     // the gain is ≈0.56. A -6 dB level that is 12 dB over is thus cut to 4 dB
                     // over, then raised 3 dB, to about -11 dB.
-                    float reduction = (float)Math.Pow(over, 1.0f - 1.0f / ratio); // shape-ish
+                    float reduction = (float)Math.Pow(over, 1.0f - 1.0f / ratio);
                     gain = makeUpGain / reduction;
                 }
                 else
